@@ -69,6 +69,13 @@ namespace FMU.Controller.Tests
 
             File.WriteAllText(PathOf("plain.txt"), "not ciphertext\n");
             Assert.False(encryptFile.DecryptDataFile(PathOf("plain.txt"), PathOf("plain.out")));
+
+            // a failed decrypt releases its target, and decrypting in place must not empty the source
+            Assert.True(encryptFile.EncryptDataFile(PathOf("plain.txt"), PathOf("plain.bin")));
+            Assert.True(encryptFile.DecryptDataFile(PathOf("plain.bin"), PathOf("plain.out")));
+            Assert.False(encryptFile.DecryptDataFile(PathOf("plain.bin"), PathOf("plain.bin")));
+            Assert.True(encryptFile.DecryptDataFile(PathOf("plain.bin"), PathOf("plain.copy")));
+            Assert.Equal("not ciphertext\n", File.ReadAllText(PathOf("plain.copy")));
         }
     }
 }

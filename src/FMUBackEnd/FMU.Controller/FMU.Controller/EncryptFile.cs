@@ -65,7 +65,7 @@ namespace FMU.Controller.EncryptFile
 
                 TripleDESCryptoServiceProvider TDESalg = new TripleDESCryptoServiceProvider();
                 byte[] bKey = CreateHashForTDes();
-                FileStream fsread = new FileStream(sTargetFilePath, FileMode.Open, FileAccess.Read);
+                using FileStream fsread = new FileStream(sTargetFilePath, FileMode.Open, FileAccess.Read);
                 TDESalg.Key = bKey;
                 TDESalg.IV = GenerateIV(bKey, TDESalg.IV.Length);
                 TDESalg.Mode = CipherMode.ECB;
@@ -73,7 +73,7 @@ namespace FMU.Controller.EncryptFile
                 ICryptoTransform desencrypt = TDESalg.CreateDecryptor();
                 CryptoStream cryptostreamDecr = new CryptoStream(fsread, desencrypt, CryptoStreamMode.Read);                
 
-                FileStream fscreate = new FileStream(sOutputFilePath, FileMode.Create, FileAccess.Write);
+                using FileStream fscreate = new FileStream(sOutputFilePath, FileMode.Create, FileAccess.Write, FileShare.None);
                 byte[] buffer = new byte[256];
                 int readCount = 0;
                 while ((readCount = cryptostreamDecr.Read(buffer, 0, buffer.Length)) > 0)
