@@ -70,8 +70,8 @@ namespace FMU.Controller.EncryptFile
                 TDESalg.IV = GenerateIV(bKey, TDESalg.IV.Length);
                 TDESalg.Mode = CipherMode.ECB;
 
-                ICryptoTransform desencrypt = TDESalg.CreateDecryptor();
-                CryptoStream cryptostreamDecr = new CryptoStream(fsread, desencrypt, CryptoStreamMode.Read);                
+                ICryptoTransform desdecrypt = TDESalg.CreateDecryptor();
+                CryptoStream cryptostreamDecr = new CryptoStream(fsread, desdecrypt, CryptoStreamMode.Read);                
 
                 using FileStream fscreate = new FileStream(sOutputFilePath, FileMode.Create, FileAccess.Write, FileShare.None);
                 byte[] buffer = new byte[256];
